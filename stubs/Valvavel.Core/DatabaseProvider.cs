@@ -99,8 +99,8 @@ namespace Valvavel.Core.Persistence
 
         public DatabaseConnectionScope(IDatabaseProvider provider)
         {
-            ((DatabaseProvider)provider).OpenScope();
             this._provider = (DatabaseProvider)provider;
+            this._provider.OpenScope();
         }
 
         public void Dispose()
