@@ -1,6 +1,7 @@
 namespace Tallatix.Tests
 {
     using System;
+    using Microsoft.Win32;
     using Tallatix.BusinessComponents.Core.Objects;
     using Tallatix.BusinessComponents.Environment.Objects.Pro;
     using Xunit;
@@ -35,6 +36,22 @@ namespace Tallatix.Tests
             info[DatabaseInformationParameter.ServerName] = "other";
             Assert.Equal("other", info[DatabaseInformationParameter.GlobalDatabaseHost]);
             Assert.Equal("LXDBSRV", info[DatabaseInformationParameter.OfflineServerName]);
+        }
+
+        [Theory]
+        [InlineData("ServerLokal")]
+        [InlineData("EngineLokal")]
+        public void DatabaseInformation_NeedsNoDatabaseStartWhenServerOrEngineIsRemote(string name)
+        {
+            Registry.SetValue(RegistryPath.HKLMPro, name, "FALSE");
+            try
+            {
+                Assert.False(new DatabaseInformationPro().NeedsDatabaseStart);
+            }
+            finally
+            {
+                Registry.LocalMachine.OpenSubKey(@"Software\Tallatix\Tallatix Professional", true).DeleteValue(name);
+            }
         }
 
         [Fact]

@@ -106,10 +106,10 @@ namespace Tallatix.BusinessComponents.Environment.Objects.Pro {
 
 
                 if (serverLocal.CompareTo("TRUE") != 0)
-                    return true;
+                    return false;
 
                 if (engineLocalStr.CompareTo("TRUE") != 0)
-                    return true;
+                    return false;
 
                 return true;
             }
