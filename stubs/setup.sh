@@ -28,6 +28,9 @@ registry() {
       for pair in "$@"; do echo "<value name=\"${pair%%=*}\" type=\"string\">${pair#*=}</value>"; done
       echo '</values>'; } > "$key/values.xml"
 }
+# The installation's key for Encryption.EncodeString, new at each setup.
+key=$(head -c 16 /dev/urandom | base64)
+registry '' EncodeKey="$key"
 registry 'tallatix professional' DSN=LXSYDSN EngineName=localhost
 registry 'tallatix professional/verzeichnisse' Datenbank=/var/lib/tallatix/db DatenbankServerPfad=$server \
     Hilfe=/opt/tallatix/help HTML=/opt/tallatix/html Formulare=/opt/tallatix/forms
@@ -48,8 +51,9 @@ mkdir -p "$server"
 # in LxEncrDecr's scheme, and lxoffice.dd holds _login_'s plain password in LxEncrDecr's scheme.
 cat "$here/../src/Tallatix.Pro.Persistence.GlobalEntities/GlobalDatabase.sql" - <<'SQL' |
 CREATE EXTENSION pgcrypto;
+SET tallatix.key = :'key';
 CREATE FUNCTION pg_temp.encode_string(plain text) RETURNS text LANGUAGE sql
-    AS $$ SELECT encode(encrypt(convert_to(plain, 'UTF8'), 'Tallatix.Encode!', 'aes'), 'base64') $$;
+    AS $$ SELECT encode(encrypt(convert_to(plain, 'UTF8'), decode(current_setting('tallatix.key'), 'base64'), 'aes'), 'base64') $$;
 CREATE FUNCTION pg_temp.lx(plain text) RETURNS text LANGUAGE sql
     AS $$ SELECT 'LX' || upper(encode(convert_to(reverse(plain), 'UTF8'), 'hex')) $$;
 
@@ -73,4 +77,4 @@ GRANT SELECT ON ALL TABLES IN SCHEMA public TO PUBLIC;
 
 SELECT pg_temp.lx(:'login');
 SQL
-    as_postgres -At -d LXOffice -v login="$login" > "$server/lxoffice.dd"
+    as_postgres -At -d LXOffice -v login="$login" -v key="$key" > "$server/lxoffice.dd"
