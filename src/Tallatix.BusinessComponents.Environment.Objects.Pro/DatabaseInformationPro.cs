@@ -1,5 +1,5 @@
 using System;
-using VALVAVEL.Core.Diagnostics.LoggingV4;
+using NLog;
 using Microsoft.Win32;
 using Tallatix.BusinessComponents.Core.Objects;
 

@@ -8,7 +8,7 @@ namespace Tallatix.BusinessComponents.Environment.Objects.Pro
     using System.Runtime.InteropServices;
     using System.Security.Authentication;
     using System.Security;
-    using VALVAVEL.Core.Diagnostics.LoggingV4;
+    using NLog;
     using Valvavel.Core.Persistence;
     using Tallatix.BusinessComponents.Core.Objects;
     using Tallatix.Common;
