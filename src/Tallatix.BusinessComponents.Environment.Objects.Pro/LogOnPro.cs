@@ -26,7 +26,7 @@ namespace Tallatix.BusinessComponents.Environment.Objects.Pro
         /// </summary>
         [DllImport("advapi32.dll")]
         private static extern int LogonUser(
-            string lpszUsernme,
+            string lpszUsername,
             string lpszDomain,
             string lpszPassword,
             LogonType dwLogonType,
@@ -712,8 +712,8 @@ namespace Tallatix.BusinessComponents.Environment.Objects.Pro
         /// <param name="provider">The provider.</param>
         private void SetConnectionParamsFromDsn(IDatabaseProvider provider)
         {
-            var getDsn = this.Instance.Information.DatabaseInformation[DatabaseInformationParameter.GlobalDatabaseConnectionString];
-            string registry = @"HKEY_LOCAL_MACHINE\SOFTWARE\ODBC\ODBC.INI\" + getDsn;
+            var dsn = this.Instance.Information.DatabaseInformation[DatabaseInformationParameter.GlobalDatabaseConnectionString];
+            string registry = @"HKEY_LOCAL_MACHINE\SOFTWARE\ODBC\ODBC.INI\" + dsn;
 
             string start = (string)Registry.GetValue(registry, "Start", "");
             string stop = (string)Registry.GetValue(registry, "AutoStop", "");
