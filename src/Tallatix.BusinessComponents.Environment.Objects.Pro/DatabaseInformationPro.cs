@@ -102,13 +102,13 @@ namespace Tallatix.BusinessComponents.Environment.Objects.Pro {
                 var serverLocal = (string)Registry.GetValue(RegistryPath.HKLMPro, "ServerLokal", "TRUE");
                 var engineLocal = (string)Registry.GetValue(RegistryPath.HKLMPro, "EngineLokal", "TRUE");
                 serverLocal = serverLocal.ToUpper();
-                string engineLocalStr = engineLocal.ToUpper();
+                engineLocal = engineLocal.ToUpper();
 
 
                 if (serverLocal.CompareTo("TRUE") != 0)
                     return false;
 
-                if (engineLocalStr.CompareTo("TRUE") != 0)
+                if (engineLocal.CompareTo("TRUE") != 0)
                     return false;
 
                 return true;

@@ -256,7 +256,6 @@ namespace Tallatix.BusinessComponents.Environment.Objects.Pro
             Check.Ensure(this.Instance.Initialized, Resources.Exceptions.SessionNotInitialized);
 
             IEntityContext context = this.Instance.Context;
-            IDatabaseInformation dbinfo = this.Instance.Information.DatabaseInformation;
 
             this.LoginWithDefaultUser();
 
@@ -326,7 +325,7 @@ namespace Tallatix.BusinessComponents.Environment.Objects.Pro
                 };
                 if (!accessor.TryLoadEntity(parameters, UserQueryEntity.Selects.UserById, out user))
                 {
-                    throw new KeyNotFoundException(string.Format("A user with the id {0} does not exist.", 0.ToString()));
+                    throw new KeyNotFoundException(string.Format("A user with the id {0} does not exist.", 0));
                 }
 
                 this.UserId = user.Id;
@@ -378,7 +377,6 @@ namespace Tallatix.BusinessComponents.Environment.Objects.Pro
             Check.Ensure(this.Instance.Initialized, Resources.Exceptions.SessionNotInitialized);
 
             IEntityContext context = this.Instance.Context;
-            IDatabaseInformation dbinfo = this.Instance.Information.DatabaseInformation;
 
             string dbUser;
             UserQueryEntity user;
@@ -518,7 +516,7 @@ namespace Tallatix.BusinessComponents.Environment.Objects.Pro
             provider[DatabaseParameter.Password] = encodedPassword;
 
             DisposeDatabaseScope(ref this._connGlobal);
-            using (DatabaseConnectionScope temp = new DatabaseConnectionScope(provider))
+            using (new DatabaseConnectionScope(provider))
             {
                 this._connGlobal = new DatabaseConnectionScope(provider);
             }
@@ -563,7 +561,7 @@ namespace Tallatix.BusinessComponents.Environment.Objects.Pro
             _log.Trace("Trying to logon in {0}", dbName);
             try
             {
-                using (DatabaseConnectionScope temp = new DatabaseConnectionScope(provider))
+                using (new DatabaseConnectionScope(provider))
                 {
                     this._connCompany = new DatabaseConnectionScope(provider);
                 }
@@ -639,7 +637,7 @@ namespace Tallatix.BusinessComponents.Environment.Objects.Pro
             this.InitGlobalProvider(dbinfo, provider);
 
             DisposeDatabaseScope(ref this._connGlobal);
-            using (DatabaseConnectionScope temp = new DatabaseConnectionScope(provider))
+            using (new DatabaseConnectionScope(provider))
             {
                 this._connGlobal = new DatabaseConnectionScope(provider);
             }
@@ -775,7 +773,7 @@ namespace Tallatix.BusinessComponents.Environment.Objects.Pro
         {
             IntPtr tokenHandle;
 
-            int returnValue = LogonUser(username, domain, password, LogonType.LOGON32_LOGON_BATCH, 0, out tokenHandle);
+            LogonUser(username, domain, password, LogonType.LOGON32_LOGON_BATCH, 0, out tokenHandle);
 
             CloseHandle(tokenHandle);
 
